@@ -3,15 +3,11 @@ using System;
 
 using UnityEngine;
 using UnityEngine.UI;
-using UnityEngine.Animations;
-
-using Ookii.Dialogs;
 
 using UniGLTF;
 using VRM;
 
 using SFB;
-using VRMShaders;
 using System.Windows;
 using EVMC4U;
 

@@ -45,7 +45,10 @@ public class BlendShapeTransfer : MonoBehaviour
             KeyValuePair<BlendShapeKey, float>[] sourceWeights = parentVRMBlendShapeProxy.GetValues().ToArray();
             for (int i = 0; i < sourceWeights.Length && i < skinnedMeshRenderer.sharedMesh.blendShapeCount; i++)
             {
-                weightIndices.ContainsKey(sourceWeights[i].Key.Name);
+                if (weightIndices.ContainsKey(sourceWeights[i].Key.Name))
+                {
+                    skinnedMeshRenderer.SetBlendShapeWeight(weightIndices[sourceWeights[i].Key.Name], sourceWeights[i].Value * 100);
+                }
             }
         }
     }

@@ -63,7 +63,7 @@ public class Server : MonoBehaviour, INetEventListener
         
     }
 
-    public void OnNetworkReceive(NetPeer peer, NetPacketReader reader, DeliveryMethod deliveryMethod)
+    public void OnNetworkReceive(NetPeer peer, NetPacketReader reader, byte channelNumber, DeliveryMethod deliveryMethod)
     {
         // Data from a peer with no actor is dropped, since actors exist only between connect and
         // disconnect.
