@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -19,20 +20,22 @@ public abstract class SceneTest : IDisposable
         Console.SetOut(log);
     }
 
-    /// <summary>Builds the example's scene, with the network objects off unless asked for, and runs a frame.</summary>
-    protected Scene Start(bool network = false)
+    /// <summary>Builds the example's scene with the network objects off unless named, and runs a frame.</summary>
+    protected Scene Start(params string[] network)
     {
         scene = Scene.Build();
-        scene.Find("Server").SetActive(network);
-        scene.Find("Twitch").SetActive(network);
+        foreach (var name in new[] { "Server", "Twitch" })
+        {
+            scene.Find(name).SetActive(network.Contains(name));
+        }
         Frames(1);
         return scene;
     }
 
-    protected Scene Restart(bool network = false)
+    protected Scene Restart()
     {
         scene.Quit();
-        return Start(network);
+        return Start();
     }
 
     protected static void Frames(int count, float deltaTime = 1 / 60f)
@@ -56,7 +59,7 @@ public abstract class SceneTest : IDisposable
     protected static void Near(Vector3 expected, Vector3 actual, float tolerance = 1e-4f) =>
         Assert.True(Vector3.Distance(expected, actual) < tolerance, $"expected {expected}, got {actual}");
 
-    public void Dispose()
+    public virtual void Dispose()
     {
         scene?.Quit();
         Console.SetOut(oldOut);
