@@ -79,9 +79,7 @@ public class AvatarTests : SceneTest
         Assert.True(scene.Find("VMC Receiver").activeSelf);
         scene.Quit();
 
-        scene = Scene.Build();
-        scene.Find("Server").SetActive(false);
-        scene.Find("Twitch").SetActive(false);
+        Build();
         var model = new GameObject("Hot");
         Get<ExternalReceiver>("VMC Receiver").Model = model;
         Frames(1);

@@ -20,14 +20,21 @@ public abstract class SceneTest : IDisposable
         Console.SetOut(log);
     }
 
-    /// <summary>Builds the example's scene with the network objects off unless named, and runs a frame.</summary>
-    protected Scene Start(params string[] network)
+    /// <summary>Builds the example's scene with the network objects off unless named.</summary>
+    protected Scene Build(params string[] network)
     {
         scene = Scene.Build();
         foreach (var name in new[] { "Server", "Twitch" })
         {
             scene.Find(name).SetActive(network.Contains(name));
         }
+        return scene;
+    }
+
+    /// <summary>Builds the scene and runs its first frame.</summary>
+    protected Scene Start(params string[] network)
+    {
+        Build(network);
         Frames(1);
         return scene;
     }
