@@ -231,7 +231,7 @@ public class Scene
             if (value == null)
             {
                 var current = field != null ? field.GetValue(c) : property.GetValue(c);
-                Console.WriteLine($"{name}.{member} = {(current is System.Collections.IEnumerable e && !(current is string) ? string.Join(", ", e.Cast<object>()) : current)}");
+                Console.WriteLine($"{name}.{member} = {Show(current)}");
             }
             else if (field != null)
             {
@@ -246,6 +246,16 @@ public class Scene
         Console.WriteLine($"{name} has no member {member}");
         return 0;
     }
+
+    /// <summary>Lists and arrays item by item, and plain structs field by field.</summary>
+    static string Show(object value) => value switch
+    {
+        null or string => (string)value,
+        System.Collections.IEnumerable items => "[" + string.Join(", ", items.Cast<object>().Select(Show)) + "]",
+        ValueType when value.GetType().GetMethod("ToString", Type.EmptyTypes).DeclaringType == typeof(ValueType) =>
+            "{" + string.Join(", ", value.GetType().GetFields().Select(f => $"{f.Name}: {Show(f.GetValue(value))}")) + "}",
+        _ => value.ToString()
+    };
 
     static object Convert(string value, Type type) =>
         type.IsEnum ? Enum.Parse(type, value, true) : System.Convert.ChangeType(value, type, CultureInfo.InvariantCulture);
