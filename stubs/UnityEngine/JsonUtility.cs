@@ -1,7 +1,6 @@
 // Stand-in for Unity's JsonUtility (not Unity itself): public fields only, nested types and arrays,
 // UnityEngine.Object fields as {"instanceID": N}.
 using System;
-using System.Collections;
 using System.IO;
 using System.Reflection;
 using System.Text;
@@ -51,12 +50,12 @@ namespace UnityEngine
             {
                 w.WriteNumberValue(Convert.ToDouble(v));
             }
-            else if (typeof(IList).IsAssignableFrom(t))
+            else if (t.IsArray)
             {
                 w.WriteStartArray();
-                foreach (var e in (IList)v ?? new object[0])
+                foreach (var e in (Array)v ?? new object[0])
                 {
-                    Write(w, e, t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0]);
+                    Write(w, e, t.GetElementType());
                 }
                 w.WriteEndArray();
             }
@@ -106,24 +105,15 @@ namespace UnityEngine
             {
                 return Convert.ChangeType((double)n, t);
             }
-            if (typeof(IList).IsAssignableFrom(t))
+            if (t.IsArray)
             {
                 var items = n.AsArray();
-                var element = t.IsArray ? t.GetElementType() : t.GetGenericArguments()[0];
-                var list = t.IsArray ? Array.CreateInstance(element, items.Count) : (IList)Activator.CreateInstance(t);
+                var array = Array.CreateInstance(t.GetElementType(), items.Count);
                 for (int i = 0; i < items.Count; i++)
                 {
-                    var item = Read(items[i], element, null);
-                    if (t.IsArray)
-                    {
-                        list[i] = item;
-                    }
-                    else
-                    {
-                        list.Add(item);
-                    }
+                    array.SetValue(Read(items[i], t.GetElementType(), null), i);
                 }
-                return list;
+                return array;
             }
             return Fill(n, current ?? Activator.CreateInstance(t, true));
         }

@@ -276,8 +276,6 @@ namespace UnityEngine
     {
         public Vector3 min, max;
 
-        public Vector3 center => (min + max) / 2;
-
         /// <summary>Squared distance from the point to the box; 0 inside.</summary>
         public float SqrDistance(Vector3 point)
         {
