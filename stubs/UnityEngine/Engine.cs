@@ -13,7 +13,7 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None, A, B, D, S, W, LeftShift
+        A, B, D, S, W, LeftShift
     }
 
     /// <summary>The host feeds it with SetKey, SetMouseButton and mousePosition; edges are taken per frame.</summary>
