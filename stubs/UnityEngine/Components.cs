@@ -31,11 +31,7 @@ namespace UnityEngine
         /// <summary>Bounds always follow the vertices here.</summary>
         public void RecalculateBounds() { }
 
-        public Bounds bounds => verts.Length == 0 ? new Bounds() : new Bounds
-        {
-            min = new Vector3(verts.Min(v => v.x), verts.Min(v => v.y), verts.Min(v => v.z)),
-            max = new Vector3(verts.Max(v => v.x), verts.Max(v => v.y), verts.Max(v => v.z))
-        };
+        public Bounds bounds => verts.Length == 0 ? new Bounds() : Bounds.Enclosing(verts);
 
         public int blendShapeCount => shapes.Count;
         public string GetBlendShapeName(int shapeIndex) => shapes[shapeIndex];
@@ -92,11 +88,7 @@ namespace UnityEngine
                 var m = transform.localToWorldMatrix;
                 var corners = Enumerable.Range(0, 8).Select(i => m.MultiplyPoint3x4(new Vector3(
                     (i & 1) == 0 ? local.min.x : local.max.x, (i & 2) == 0 ? local.min.y : local.max.y, (i & 4) == 0 ? local.min.z : local.max.z))).ToArray();
-                return new Bounds
-                {
-                    min = new Vector3(corners.Min(v => v.x), corners.Min(v => v.y), corners.Min(v => v.z)),
-                    max = new Vector3(corners.Max(v => v.x), corners.Max(v => v.y), corners.Max(v => v.z))
-                };
+                return Bounds.Enclosing(corners);
             }
         }
     }

@@ -1,5 +1,6 @@
 // Stand-in for Unity's math types (not Unity itself): left-handed, angles in degrees, as Unity computes.
 using System;
+using System.Linq;
 using N = System.Numerics;
 
 namespace UnityEngine
@@ -275,6 +276,12 @@ namespace UnityEngine
     public struct Bounds
     {
         public Vector3 min, max;
+
+        internal static Bounds Enclosing(Vector3[] points) => new Bounds
+        {
+            min = new Vector3(points.Min(v => v.x), points.Min(v => v.y), points.Min(v => v.z)),
+            max = new Vector3(points.Max(v => v.x), points.Max(v => v.y), points.Max(v => v.z))
+        };
 
         /// <summary>Squared distance from the point to the box; 0 inside.</summary>
         public float SqrDistance(Vector3 point)

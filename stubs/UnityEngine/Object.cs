@@ -48,7 +48,7 @@ namespace UnityEngine
             copy.name = source.name + "(Clone)";
             foreach (var (from, to) in pairs)
             {
-                bool stub = from.GetType().Assembly == typeof(Object).Assembly;
+                bool stub = IsStandIn(from);
                 for (var t = from.GetType(); t != typeof(MonoBehaviour) && t != typeof(Behaviour) && t != typeof(Component); t = t.BaseType)
                 {
                     foreach (var f in t.GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly))
@@ -76,7 +76,7 @@ namespace UnityEngine
             map[source.transform] = t;
             foreach (var c in source.components.Where(c => c != source.transform))
             {
-                var n = c.GetType().Assembly == typeof(Object).Assembly ? (Component)c.MemberwiseClone() : (Component)Activator.CreateInstance(c.GetType(), true);
+                var n = IsStandIn(c) ? (Component)c.MemberwiseClone() : (Component)Activator.CreateInstance(c.GetType(), true);
                 n.Register();
                 if (n is MonoBehaviour mb)
                 {
@@ -96,6 +96,9 @@ namespace UnityEngine
             }
             return copy;
         }
+
+        /// <summary>Stand-in components are copied whole; scripts by their public fields, as Unity serializes them.</summary>
+        static bool IsStandIn(Component c) => c.GetType().Assembly == typeof(Object).Assembly;
 
         static object Remap(object value, Dictionary<Object, Object> map)
         {
