@@ -137,8 +137,13 @@ public class AutoHairStrand : MonoBehaviour
             bone.transform.parent = transform;
             bones.Add(bone.transform);
         }
-        if (bones.Count <= 0)
+        // A chain needs at least two bones: the last one only aims the one before it.
+        if (bones.Count <= 1)
         {
+            foreach (Transform bone in bones)
+            {
+                DestroyImmediate(bone.gameObject);
+            }
             Debug.LogWarning("No hair bones to generate. Lower the loops per bone.");
             return;
         }

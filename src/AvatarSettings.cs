@@ -34,10 +34,15 @@ public class AvatarSettings : MonoBehaviour
         settings = new InternalSettings();
         // Seeds the port from the scene so a settings file without one keeps the scene value.
         settings.vmcPort = externalReceiver.GetComponent<uOSC.uOscServer>().port;
-        // If a model is already assigned, skip loading and keep the receiver's current port.
+        // If a model is already assigned, skip loading and keep the receiver's current port. The
+        // saved settings are still read, so OnDisable writes them back unchanged.
         if (externalReceiver.Model != null)
         {
             //hot start
+            if (File.Exists(PATH))
+            {
+                JsonUtility.FromJsonOverwrite(File.ReadAllText(PATH), settings);
+            }
             externalReceiver.gameObject.SetActive(true);
             return;
         }
@@ -78,11 +83,6 @@ public class AvatarSettings : MonoBehaviour
     }
     public void LoadAvatar(string path)
     {
-        // Only one avatar at a time; the previous one is destroyed before parsing.
-        if (avatar != null)
-        {
-            Destroy(avatar);
-        }
         GltfData data;
         try
         {
@@ -92,6 +92,11 @@ public class AvatarSettings : MonoBehaviour
         {
             Debug.LogWarningFormat("parse error: {0}", ex);
             return;
+        }
+        // Only one avatar at a time; the previous one is destroyed once the new file parses.
+        if (avatar != null)
+        {
+            Destroy(avatar);
         }
 
         try

@@ -34,6 +34,9 @@ public class Bubble : MonoBehaviour
         {
             // Destroy is deferred to the end of the frame, so the rest of this update still runs.
             Destroy(gameObject);
+            // The material instance made by reading meshRenderer.material is not destroyed with
+            // the bubble.
+            Destroy(meshRenderer.material);
         }
 
         // Zero means these values have not been read yet. They are taken from the material on the

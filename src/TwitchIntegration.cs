@@ -55,6 +55,13 @@ public class TwitchIntegration : MonoBehaviour
         StartServer();
         BeginClientAuth();
     }
+    private void OnDestroy()
+    {
+        if (httpListener != null)
+        {
+            httpListener.Stop();
+        }
+    }
 
     /// <summary>
     /// Checks the listener task each frame so handling stays on the main thread.

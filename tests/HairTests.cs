@@ -155,13 +155,17 @@ public class HairTests : SceneTest
     }
 
     [Fact]
-    public void GeneratePointsWithTheOffsetPastTheLastRingAddsNoBones()
+    public void GeneratePointsWithFewerThanTwoBonesAddsNone()
     {
-        var strand = Tube();
-        strand.offset = 10;
-        strand.GeneratePoints();
-        Assert.Contains("No hair bones to generate. Lower the loops per bone.", log.ToString());
-        Assert.Empty(strand.hairBones);
-        Assert.Equal(0, strand.transform.childCount);
+        // Offset 10 leaves no ring for a bone; offset 7 leaves one bone, at ring 7.
+        foreach (int offset in new[] { 10, 7 })
+        {
+            var strand = Tube();
+            strand.offset = offset;
+            strand.GeneratePoints();
+            Assert.Empty(strand.hairBones);
+            Assert.Equal(0, strand.transform.childCount);
+        }
+        Assert.Equal(2, log.ToString().Split("No hair bones to generate. Lower the loops per bone.").Length - 1);
     }
 }

@@ -141,7 +141,7 @@ namespace UnityEngine
             {
                 foreach (var mb in go.GetComponentsInChildren<MonoBehaviour>(true))
                 {
-                    mb.Disable();
+                    mb.Destroying();
                 }
                 foreach (var t in go.GetComponentsInChildren<Transform>(true))
                 {
@@ -156,7 +156,7 @@ namespace UnityEngine
             }
             if (obj is Component comp)
             {
-                (comp as MonoBehaviour)?.Disable();
+                (comp as MonoBehaviour)?.Destroying();
                 comp.gameObject.components.Remove(comp);
             }
             obj.Unregister();
@@ -344,6 +344,16 @@ namespace UnityEngine
             else if (!active)
             {
                 Disable();
+            }
+        }
+
+        /// <summary>As in Unity, OnDestroy follows OnDisable only for a behaviour that has woken.</summary>
+        internal void Destroying()
+        {
+            Disable();
+            if (awoken)
+            {
+                Call("OnDestroy");
             }
         }
 
