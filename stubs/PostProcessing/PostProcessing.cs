@@ -39,7 +39,7 @@ namespace UnityEngine.Rendering.PostProcessing
 
     public enum Tonemapper
     {
-        None, Neutral, ACES
+        None, ACES
     }
 
     public class ColorGrading : PostProcessEffectSettings

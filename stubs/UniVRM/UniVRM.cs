@@ -60,15 +60,7 @@ namespace UniGLTF
             t.localScale = new UnityEngine.Vector3(pose.Scale.X, pose.Scale.Y, pose.Scale.Z);
             if (node.Mesh != null)
             {
-                var mesh = new UnityEngine.Mesh { name = node.Mesh.Name };
-                var positions = node.Mesh.Primitives.FirstOrDefault()?.GetVertexAccessor("POSITION");
-                if (positions != null)
-                {
-                    mesh.vertices = positions.AsVector3Array().Select(v => new UnityEngine.Vector3(v.X, v.Y, v.Z)).ToArray();
-                }
-                var renderer = t.gameObject.AddComponent<SkinnedMeshRenderer>();
-                renderer.sharedMesh = mesh;
-                renderer.enabled = false;
+                t.gameObject.AddComponent<SkinnedMeshRenderer>().enabled = false;
             }
             foreach (var child in node.VisualChildren)
             {

@@ -46,7 +46,7 @@ namespace UnityEngine
             {
                 w.WriteNumberValue((float)v);
             }
-            else if (t.IsPrimitive || t.IsEnum)
+            else if (t.IsPrimitive)
             {
                 w.WriteNumberValue(Convert.ToDouble(v));
             }
@@ -96,10 +96,6 @@ namespace UnityEngine
             if (t == typeof(bool))
             {
                 return (bool)n;
-            }
-            if (t.IsEnum)
-            {
-                return Enum.ToObject(t, (long)n);
             }
             if (t.IsPrimitive)
             {
