@@ -30,7 +30,7 @@ public class TransformSlider : MonoBehaviour
     /// <summary>
     /// Kept at or above 0.01 because t, offsets and collision margins all divide by length.
     /// </summary>
-    [MinAttribute(0.01f)]
+    [Min(0.01f)]
     public float length = 0.1f;
     public float scale = 0.05f;
     public Vector3 gravity;
@@ -39,7 +39,7 @@ public class TransformSlider : MonoBehaviour
 
     [HideInInspector]
     public AudioSource audioSource;
-    [MinAttribute(0f)]
+    [Min(0f)]
     public float velocityVolumeMultiplier;
     public AudioClip[] audioClips;
 
