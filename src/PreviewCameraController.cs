@@ -86,7 +86,7 @@ public class PreviewCameraController : MonoBehaviour
             if(!pan) {
                 cam.transform.rotation = Quaternion.Euler(cam.transform.rotation.eulerAngles + new Vector3(-rotateVector.y, rotateVector.x, 0));
             } else {
-                cam.transform.position = cam.transform.TransformPoint((Vector3)panVector);
+                cam.transform.position = cam.transform.TransformPoint(panVector);
             }
 
             // Keeps the camera within maxRange of the world origin by projecting it back onto that
